@@ -231,4 +231,28 @@ namespace FRCom
 		int Copies{ get; set;}
 		bool ShowDialog{ get; set;}
 	}
+
+	public interface _IfrxDataSet
+	{
+	}
+
+	public interface _frxPrintPages
+	{
+	}
+
+	public interface _IfrxReportPage
+	{
+	}
+
+	public interface IFrxHijriDate
+	{
+	}
+
+	public interface IFrxCArbTafkit
+	{
+	}
+
+	public interface IFrxCEngTafkit
+	{
+	}
 }
