@@ -640,7 +640,7 @@ public string Ultramsg_WhatsAppSendDocument(string instanceId, string token, str
 	FRLogger.Start("WhatsApp_Send", string.Format("To={0} | File={1} | HasDoc={2}", SendToMobile, filename, !string.IsNullOrEmpty(docBufferorPath)));
 	string rsp = "";
 	IsSuccessfull = false;
-	string url = "https://api.ultramsg.com/" + instanceId;
+	string url = (Environment.GetEnvironmentVariable("ULTRAMSG_URL") ?? "https://api.ultramsg.com/") + instanceId;
 	try
 	{
 		RestSharp.RestClient client = null;
