@@ -28,7 +28,7 @@ namespace MTN
     [ComVisible(true)]
     public class MTN_V4 : _MTN_V4
     {
-        private static string URL = "https://cashmobile.mtnsyr.com:9000";
+        private static string URL = Environment.GetEnvironmentVariable("MTN_URL") ?? "https://cashmobile.mtnsyr.com:9000";
         public string terminalId { get; set; }
         public string activationCode { get; set; }
         public string serialNumber { get; set; }
@@ -88,7 +88,7 @@ namespace MTN
                
                 ISigner signer = SignerUtilities.GetSigner("SHA-256withRSA");
                 signer.Init(true, keyParameter);
-                signer.BlockUpdate(signatureBytes, 0, data.Length);
+                signer.BlockUpdate(signatureBytes, 0, signatureBytes.Length);
                 return (Convert.ToBase64String(signer.GenerateSignature()));
             }
             catch (Exception ex)
