@@ -199,8 +199,7 @@ namespace FRCom {
         }
         /// <summary>
         /// The fractional part is taken as exactly Decimals characters after the dot, so the number
-        /// string must carry at least that many. A fraction of "00" is skipped, while "000" is
-        /// still spelled out, which gives an empty sub-unit phrase.
+        /// string must carry at least that many. A fraction of "00" or "000" is skipped.
         /// </summary>
         public static string NumberArabic(string Number, string Cur_Name, string Cur_PartName, int Decimals, bool Gender)
         {
@@ -217,7 +216,7 @@ namespace FRCom {
                 }
                 LastPart = GetNumberArabic(AfterDigit, Cur_Name, true);
                 AfterDigit = "";
-                if (FirstPart != "" && FirstPart != "00") {
+                if (FirstPart != "" && FirstPart != "00" && FirstPart != "000") {
                     string tempStr = GetNumberArabic(FirstPart, Cur_PartName, true);
                     AfterDigit = "  و" + tempStr;
                 }
@@ -334,9 +333,9 @@ namespace FRCom {
                     numberStr = sNumArr[2] + sNumArr[0] + sNumArr[1];
                 } else if (Idx == 1) {
                     // Because of the padding, exactly 1 or 2 in the thousands group uses the bare
-                    // singular or dual word without a number word in front. For 3 to 10 the test
-                    // for sNum[2] == -1 never matches, so those values fall through to the final
-                    // branch.
+                    // singular or dual word without a number word in front. For 3 to 9 the test for
+                    // sNum[2] == -1 never matches, so those values take the branch after it, and
+                    // exactly 10 takes the plural branch for a tens digit of 1.
                     if (sNum[1] == 1 && sNum[2] == 0 && sNum[3] == 0) {
                         numberStr = " ألف";
                     }
@@ -347,7 +346,7 @@ namespace FRCom {
                     } else if (sNum[1] > 2 && sNum[2] == 0 && sNum[3] != -1) {
                         numberStr = sNumArr[2] + sNumArr[0] + sNumArr[1] + " آلاف";
                     }
-                    else if (sNum[1] == 0 && sNum[2] == 1 && sNum[3] == -1) {
+                    else if (sNum[1] == 0 && sNum[2] == 1 && sNum[3] == 0) {
                         numberStr = sNumArr[2] + sNumArr[0] + sNumArr[1] + " آلاف";
                     }
                     else if (sNum[1] == 0 && sNum[2] == 0 && sNum[3] == 0) {
@@ -367,7 +366,7 @@ namespace FRCom {
                         numberStr = sNumArr[0] + " ملايين";
                     } else if (sNum[1] > 2 && sNum[2] == 0 && sNum[3] != -1) {
                         numberStr = sNumArr[2] + sNumArr[0] + sNumArr[1] + " ملايين";
-                    } else if (sNum[1] == 0 && sNum[2] == 1 && sNum[3] == -1) {
+                    } else if (sNum[1] == 0 && sNum[2] == 1 && sNum[3] == 0) {
                         numberStr = sNumArr[2] + sNumArr[0] + sNumArr[1] + " ملايين";
                     }
                     else if (sNum[1] == 0 && sNum[2] == 0 && sNum[3] == 0) {
@@ -384,8 +383,8 @@ namespace FRCom {
                         numberStr = "ملياران";
                     } else if (sNum[1] > 2 && sNum[2] == -1 && sNum[3] == -1) {
                         numberStr = sNumArr[0] + "مليارات";
-                    } else if (sNum[1] == 0 && sNum[2] == 1 && sNum[3] == -1) {
-                        numberStr = sNumArr[2] + sNumArr[0] + sNumArr[1] + "مليارات";
+                    } else if (sNum[1] == 0 && sNum[2] == 1 && sNum[3] == 0) {
+                        numberStr = sNumArr[2] + sNumArr[0] + sNumArr[1] + " مليارات";
                     }
                     else {
                         numberStr = sNumArr[2] + sNumArr[0] + sNumArr[1] + " مليار";

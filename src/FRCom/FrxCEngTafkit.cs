@@ -16,9 +16,9 @@ namespace FRCom {
         public static string Result = "";
 
         /// <summary>
-        /// The amount is always formatted with two decimals, whatever decimal1 is. Number_English
-        /// then reads decimal1 characters after the dot, so a value above 2 makes Substring throw;
-        /// nothing here catches that.
+        /// As in tafkit, the amount is formatted with two decimals when decimal1 is 2 and three
+        /// otherwise. Number_English then reads decimal1 characters after the dot, so a value above 3
+        /// makes Substring throw; nothing here catches that.
         /// </summary>
         public static string EngTafkit(double number, string CurrName, string CurrPartName, int decimal1, bool gender)
         {
@@ -81,8 +81,8 @@ namespace FRCom {
                 En_Sec_Array[2, 1] = " Twenty";     // 2   
                 En_Sec_Array[3, 0] = " Thirty";    // 3   
                 En_Sec_Array[3, 1] = " Thirty";    // 3   
-                En_Sec_Array[4, 0] = " Fourty";    // 4   
-                En_Sec_Array[4, 1] = " Fourty";    // 4   
+                En_Sec_Array[4, 0] = " Forty";    // 4   
+                En_Sec_Array[4, 1] = " Forty";    // 4   
                 En_Sec_Array[5, 0] = " Fifty";     // 5      
                 En_Sec_Array[5, 1] = " Fifty";     // 5      
                 En_Sec_Array[6, 0] = " Sixty";      // 6      
@@ -100,14 +100,14 @@ namespace FRCom {
                 En_Thd_Array[2] = " Two Hundred"; // 2  
                 En_Thd_Array[3] = " Three Hundred"; // 3  
                 En_Thd_Array[4] = " Four Hundred"; // 4  
-                En_Thd_Array[5] = " Five Hundered"; // 5  
+                En_Thd_Array[5] = " Five Hundred"; // 5  
                 En_Thd_Array[6] = " Six Hundred"; // 6  
                 En_Thd_Array[7] = " Seven Hundred"; // 7  
-                En_Thd_Array[8] = " Eight Hunderd"; // 8  
+                En_Thd_Array[8] = " Eight Hundred"; // 8  
                 En_Thd_Array[9] = " Nine Hundred"; // 9 
 
                 #endregion
-                numberStr = number.ToString("0.00");
+                numberStr = number.ToString(decimal1 == 2 ? "0.00" : "0.000");
             }
             catch (Exception ex) {
                 FRLogger.Error("EngTafkit", ex, "");
@@ -128,7 +128,7 @@ namespace FRCom {
             }
             LastPart = Get_Number_English(AfterDigit, Cur_Name, true);
             AfterDigit = "";
-            if (FirstPart != "" && FirstPart != "00") {
+            if (FirstPart != "" && FirstPart != "00" && FirstPart != "000") {
                 string tempStr = Get_Number_English(FirstPart, Cur_PartName, true);
                 AfterDigit = " And " + tempStr;
             }

@@ -72,9 +72,7 @@ namespace FRCom {
                 y2 = System.Convert.ToInt32((GYear - 1) / 100);
                 y3 = System.Convert.ToInt32((GYear - 1) / 400);
                 y4 = System.Convert.ToInt32((367 * GMonth - 362) / 12);
-                // The month test reads the static GregMonth field rather than the GMonth
-                // parameter, so the result is only correct when it is called through HijriDate.
-                y5 = (GregMonth <= 2) ? 0 : (isGregLeapYear(GYear) ? -1 : -2);
+                y5 = (GMonth <= 2) ? 0 : (isGregLeapYear(GYear) ? -1 : -2);
 
             }
             catch (Exception ex) {
@@ -94,7 +92,7 @@ namespace FRCom {
             double s;
             // This rounds 29.5 days per elapsed month up to a whole number, so month 3 adds 59
             // days and month 2 adds 30.
-            s = 29.5 * (HMonth - 1);
+            s = Math.Ceiling(29.5 * (HMonth - 1));
             if (s > System.Convert.ToInt32(s)) {
                 s = System.Convert.ToInt32(s) + 1;
             }
@@ -114,10 +112,9 @@ namespace FRCom {
         public static string FixedToHijri(double Fixed)
         {
             try {
-                // Convert.ToInt32 rounds to the nearest integer using banker's rounding rather
-                // than flooring. The year estimate and the month ceiling below depend on that
-                // rounding.
-                iYear = System.Convert.ToInt32((30 * (Fixed - 227015) + 10646) / 10631);
+                // The year estimate is floored. The month below is the ceiling of the months
+                // elapsed since the year began, capped at 12.
+                iYear = (int)Math.Floor((30 * (Fixed - 227015) + 10646) / 10631);
                 i2Year = iYear;
                 i2Month = 1;
                 i2Day = 1;
