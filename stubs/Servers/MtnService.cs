@@ -9,7 +9,6 @@ using System.IO;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
-using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Org.BouncyCastle.Crypto;
@@ -17,7 +16,7 @@ using Org.BouncyCastle.Security;
 
 namespace Servers
 {
-    public class MtnService : IDisposable
+    public class MtnService : HttpStandIn
     {
         private class Invoice
         {
@@ -28,7 +27,6 @@ namespace Servers
             public int Refund;
         }
 
-        private readonly HttpListener listener = new HttpListener();
         private readonly TextWriter sms;
         private readonly Dictionary<string, AsymmetricKeyParameter> terminals = new Dictionary<string, AsymmetricKeyParameter>();
         private readonly Dictionary<string, Invoice> invoices = new Dictionary<string, Invoice>();
@@ -36,50 +34,22 @@ namespace Servers
         private long lastOperation = 7000;
         private int lastRefund = 300;
 
-        public MtnService(int port, TextWriter sms)
+        public MtnService(int port, TextWriter sms) : base(port)
         {
             this.sms = sms;
-            listener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
-            listener.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
         }
 
-        public void Dispose()
+        protected override int Answer(HttpListenerRequest request, string path, string body, out JObject answer)
         {
-            listener.Close();
-        }
-
-        private void Serve()
-        {
-            while (true)
+            try
             {
-                HttpListenerContext context;
-                try
-                {
-                    context = listener.GetContext();
-                }
-                catch (Exception)
-                {
-                    return;  // stopped
-                }
-                string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
-                JObject answer;
-                lock (invoices)
-                {
-                    try
-                    {
-                        answer = Handle(context.Request.Url.AbsolutePath.Trim('/'), context.Request.Headers["Subject"], context.Request.Headers["X-Signature"], body);
-                    }
-                    catch (Exception e) when (e is JsonException || e is FormatException || e is ArgumentException || e is InvalidCastException)
-                    {
-                        answer = Error(400, "Malformed request: " + e.Message);
-                    }
-                }
-                byte[] bytes = Encoding.UTF8.GetBytes(answer.ToString(Formatting.None));
-                context.Response.ContentType = "application/json";
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                context.Response.Close();
+                answer = Handle(path, request.Headers["Subject"], request.Headers["X-Signature"], body);
             }
+            catch (Exception e) when (e is JsonException || e is FormatException || e is ArgumentException || e is InvalidCastException)
+            {
+                answer = Error(400, "Malformed request: " + e.Message);
+            }
+            return 200;
         }
 
         private JObject Handle(string endPoint, string terminal, string signature, string body)

@@ -7,58 +7,30 @@ using System;
 using System.Collections.Specialized;
 using System.IO;
 using System.Net;
-using System.Text;
-using System.Threading;
 using System.Web;
 using Newtonsoft.Json.Linq;
 
 namespace Servers
 {
-    public class UltramsgGateway : IDisposable
+    public class UltramsgGateway : HttpStandIn
     {
-        private readonly HttpListener listener = new HttpListener();
         private readonly string instance, token, folder;
         private int lastId;
 
-        public UltramsgGateway(int port, string instance, string token, string folder)
+        public UltramsgGateway(int port, string instance, string token, string folder) : base(port)
         {
             this.instance = instance;
             this.token = token;
             this.folder = folder;
-            listener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
-            listener.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
         }
 
-        public void Dispose()
+        protected override int Answer(HttpListenerRequest request, string path, string body, out JObject answer)
         {
-            listener.Close();
-        }
-
-        private void Serve()
-        {
-            while (true)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = listener.GetContext();
-                }
-                catch (Exception)
-                {
-                    return;  // stopped
-                }
-                NameValueCollection form = HttpUtility.ParseQueryString(new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd());
-                int status = Handle(context.Request.Url.AbsolutePath.Trim('/').Split('/'), form, out string error);
-                var answer = status == 200
-                    ? new JObject { ["sent"] = "true", ["message"] = "ok", ["id"] = Interlocked.Increment(ref lastId) }
-                    : new JObject { ["error"] = error };
-                byte[] bytes = Encoding.UTF8.GetBytes(answer.ToString());
-                context.Response.StatusCode = status;
-                context.Response.ContentType = "application/json";
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                context.Response.Close();
-            }
+            int status = Handle(path.Split('/'), HttpUtility.ParseQueryString(body), out string error);
+            answer = status == 200
+                ? new JObject { ["sent"] = "true", ["message"] = "ok", ["id"] = ++lastId }
+                : new JObject { ["error"] = error };
+            return status;
         }
 
         private int Handle(string[] path, NameValueCollection form, out string error)
