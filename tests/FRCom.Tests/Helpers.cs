@@ -90,7 +90,8 @@ namespace FRCom.Tests
         }
 
         /// <summary>
-        /// Waits for a window with this title, then reads the text it shows and closes it with the result.
+        /// Waits for a window with this title, then reads the text it shows and closes it with the result;
+        /// null when none opens.
         /// </summary>
         public static Task<string> CloseWindow(string title, DialogResult result)
         {
@@ -110,6 +111,8 @@ namespace FRCom.Tests
                     }));
                     return shown;
                 }
+                foreach (Form other in Application.OpenForms.Cast<Form>().ToList())
+                    other.Invoke((Action)other.Close);  // so that a window under another title fails the test, not hangs it
                 return null;
             });
         }
