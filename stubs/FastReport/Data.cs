@@ -10,7 +10,7 @@ namespace FastReport.Data
         public List<DataConnectionBase> Connections { get; } = new List<DataConnectionBase>();
         public ParameterCollection Parameters { get; } = new ParameterCollection();
         /// <summary>Data registered by name that no connection's table took.</summary>
-        public List<TableDataSource> RegisteredData { get; } = new List<TableDataSource>();
+        internal List<TableDataSource> RegisteredData { get; } = new List<TableDataSource>();
     }
 
     public class Parameter
@@ -37,7 +37,7 @@ namespace FastReport.Data
     public class DataSourceBase : DataComponentBase
     {
         /// <summary>The rows the band prints.</summary>
-        public DataTable Table { get; set; }
+        internal DataTable Table { get; set; }
     }
 
     public class TableDataSource : DataSourceBase

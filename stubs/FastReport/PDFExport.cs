@@ -14,7 +14,7 @@ namespace FastReport.Export
 {
     public abstract class ExportBase : IDisposable
     {
-        public abstract void Export(List<List<ComponentBase>> pages, string fileName);
+        internal abstract void Export(List<List<ComponentBase>> pages, string fileName);
 
         public void Dispose()
         {
@@ -35,7 +35,7 @@ namespace FastReport.Export.Pdf
 
         private readonly List<byte[]> objects = new List<byte[]>();
 
-        public override void Export(List<List<ComponentBase>> pages, string fileName)
+        internal override void Export(List<List<ComponentBase>> pages, string fileName)
         {
             var font = new TrueTypeFont(FontFiles.First(File.Exists));
             var used = new SortedDictionary<int, char>();

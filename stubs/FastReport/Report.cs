@@ -52,9 +52,7 @@ namespace FastReport
 
     public enum PrintPages
     {
-        All,
-        Odd,
-        Even
+        All
     }
 
     public class PrintSettings
@@ -71,10 +69,10 @@ namespace FastReport
 
         public Dictionary Dictionary { get; private set; } = new Dictionary();
         public ParameterCollection Parameters => Dictionary.Parameters;
-        public List<ReportPage> Pages { get; } = new List<ReportPage>();
+        private List<ReportPage> Pages { get; } = new List<ReportPage>();
         public PrintSettings PrintSettings { get; } = new PrintSettings();
         /// <summary>Each prepared page is its lines (TextObject) and pictures (PictureObject) in order.</summary>
-        public List<List<ComponentBase>> PreparedPages { get; private set; }
+        private List<List<ComponentBase>> PreparedPages { get; set; }
 
         public void Load(string fileName)
         {
