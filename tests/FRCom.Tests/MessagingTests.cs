@@ -25,6 +25,7 @@ namespace FRCom.Tests
 
             public SmtpServer()
             {
+                Directory.CreateDirectory(Path.GetDirectoryName(maildir));
                 process = Process.Start(new ProcessStartInfo("/usr/bin/python3", string.Format("-m aiosmtpd -n -l 127.0.0.1:{0} -c aiosmtpd.handlers.Mailbox {1}", Port, maildir)) { UseShellExecute = false });
                 for (int i = 0; i < 100; i++, Thread.Sleep(100))
                     try
