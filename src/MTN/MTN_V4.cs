@@ -56,8 +56,8 @@ namespace MTN
                 random = new SecureRandom();
 
                 // The generator is static and is re-initialised on every call, so each activation
-                // makes a new 1024-bit key pair.
-                rsa.Init(new KeyGenerationParameters(random, 1024));
+                // makes a new 2048-bit key pair.
+                rsa.Init(new KeyGenerationParameters(random, 2048));
                 pair = rsa.GenerateKeyPair();
 
                 byte[] privateKeyBytes = PrivateKeyInfoFactory.CreatePrivateKeyInfo(pair.Private).ToAsn1Object().GetDerEncoded();

@@ -68,7 +68,8 @@ namespace FRCom.Tests
             MTN_V4 till = Till();
 
             Assert.True(till.AcyncActivate());
-            Assert.False(string.IsNullOrEmpty(till.PrivateKeyBase64));
+            // PKCS#8 DER of a 2048-bit RSA key is about 1,218 bytes; of a 1024-bit one, about 635.
+            Assert.InRange(Convert.FromBase64String(till.PrivateKeyBase64).Length, 1200, 1230);
         }
 
         [Fact]
