@@ -577,9 +577,11 @@ public string Create_PDF_from_FRX(string frx_filepath)
 	FRLogger.Start("Create_PDF_from_FRX", string.Format("Path={0}", frx_filepath));
 	try
 	{
-		// Blocks the calling thread until the async work completes. Exceptions inside the async
-		// method are caught there and come back as "0", so this catch only sees faults outside it.
-		string result = Create_PDF_from_FRX_Async(frx_filepath).GetAwaiter().GetResult();
+		// Blocks the calling thread until the async work completes. It runs on the thread pool, so
+		// its awaits do not wait for a window's synchronization context on this blocked thread.
+		// Exceptions inside the async method are caught there and come back as "0", so this catch
+		// only sees faults outside it.
+		string result = Task.Run(() => Create_PDF_from_FRX_Async(frx_filepath)).GetAwaiter().GetResult();
 		FRLogger.End("Create_PDF_from_FRX", result == "1", string.Format("Result={0}", result));
 		return result;
 	}

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using FastReport.Utils;
 
 namespace FRCom {
@@ -86,12 +87,12 @@ namespace FRCom {
 
                 #endregion
 
-                // ToString uses the current culture, so the decimal separator may be a comma;
-                // NumberArabic then finds no "." and reads the whole string as the integer part.
+                // The invariant culture keeps the "." that NumberArabic splits on. The sign is
+                // spelled as a word in front, and the digits are read from the absolute value.
                 if (decimal1 == 2)
-                    numberStr = number.ToString("0.00");
+                    numberStr = Math.Abs(number).ToString("0.00", CultureInfo.InvariantCulture);
                 else
-                    numberStr = number.ToString("0.000");
+                    numberStr = Math.Abs(number).ToString("0.000", CultureInfo.InvariantCulture);
             }
             catch (Exception ex) {
                 FRLogger.Error("tafkit", ex, "");
@@ -100,7 +101,7 @@ namespace FRCom {
             }
             // Decimal1 selects two fractional digits when it is 2 and three for any other value;
             // the gender argument is not passed on, and NumberArabic is always called with false.
-            return NumberArabic(numberStr, CurrName, CurrPartName, decimal1, false);
+            return (number < 0 ? "سالب " : "") + NumberArabic(numberStr, CurrName, CurrPartName, decimal1, false);
         }
         /// <summary>
         /// The number is split into groups of three digits from the right; group 0 holds units, 1
@@ -167,11 +168,11 @@ namespace FRCom {
                 }
 
                 // Groups are emitted from the highest down. A group is followed by the joining "و"
-                // only when the next lower group also produced words, so empty groups such as the
-                // zero thousands in 1,000,005 are skipped without a stray conjunction.
+                // only when a lower group also produced words, so empty groups such as the zero
+                // thousands in 1,000,005 are skipped and the millions still join the units.
                 for (sIdx = 3; sIdx >= 0; sIdx--) {
                     if (sCurrNumberArr[sIdx].Length > 0) {
-                        if (sIdx != 0 && sCurrNumberArr[sIdx - 1].Length > 0) {
+                        if (sIdx != 0 && String.Join("", sCurrNumberArr, 0, sIdx).Length > 0) {
                             sTemp = sTemp + sCurrNumberArr[sIdx] + "  و";
                         }
                         else {
@@ -383,6 +384,8 @@ namespace FRCom {
                         numberStr = "ملياران";
                     } else if (sNum[1] > 2 && sNum[2] == -1 && sNum[3] == -1) {
                         numberStr = sNumArr[0] + "مليارات";
+                    } else if (sNum[1] > 2 && sNum[2] == 0 && sNum[3] != -1) {
+                        numberStr = sNumArr[2] + sNumArr[0] + sNumArr[1] + " مليارات";
                     } else if (sNum[1] == 0 && sNum[2] == 1 && sNum[3] == 0) {
                         numberStr = sNumArr[2] + sNumArr[0] + sNumArr[1] + " مليارات";
                     }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using FastReport.Utils;
 
 namespace FRCom {
@@ -107,14 +108,14 @@ namespace FRCom {
                 En_Thd_Array[9] = " Nine Hundred"; // 9 
 
                 #endregion
-                numberStr = number.ToString(decimal1 == 2 ? "0.00" : "0.000");
+                numberStr = Math.Abs(number).ToString(decimal1 == 2 ? "0.00" : "0.000", CultureInfo.InvariantCulture);
             }
             catch (Exception ex) {
                 FRLogger.Error("EngTafkit", ex, "");
                 FRMessageBox.Information("EngTafkit :" + ex.ToString());
                 return "";
             }
-            return Number_English(numberStr, CurrName, CurrPartName, decimal1,false);
+            return (number < 0 ? "Minus " : "") + Number_English(numberStr, CurrName, CurrPartName, decimal1,false);
         }
 
         public static string Number_English(string Number, string Cur_Name, string Cur_PartName, int Decimals, bool Gender)

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using FastReport;
@@ -19,6 +20,22 @@ namespace FRCom.Tests
 
             Assert.Equal("1", report.Create_PDF_from_FRX(pdf));
             Assert.Contains("Invoice for Ahmad Ali 120.50", PdfText(pdf));
+        }
+
+        [Fact]
+        public void APdfIsExportedOnAThreadWithAWindowsSynchronizationContext()
+        {
+            FReport report = LoadReport();
+            string pdf = Path.Combine(Path.GetTempPath(), "frcom-tests", "window-thread.pdf"), result = null;
+            var thread = new Thread(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+                result = report.Create_PDF_from_FRX(pdf);
+            }) { IsBackground = true };
+            thread.Start();
+
+            Assert.True(thread.Join(30000), "Create_PDF_from_FRX did not return");
+            Assert.Equal("1", result);
         }
 
         [Fact]

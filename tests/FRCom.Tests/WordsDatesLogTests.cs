@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace FRCom.Tests
@@ -33,6 +35,36 @@ namespace FRCom.Tests
             Assert.Equal(" عشرة آلاف دينار", FrxCArbTafkit.tafkit(10000, "دينار", "فلس", 2, false));
             Assert.Equal(" عشرة ملايين دينار", FrxCArbTafkit.tafkit(10000000, "دينار", "فلس", 2, false));
             Assert.Equal(" عشرة مليارات دينار", FrxCArbTafkit.tafkit(10000000000, "دينار", "فلس", 2, false));
+            Assert.Equal("ثلاثة مليارات دينار", FrxCArbTafkit.tafkit(3000000000, "دينار", "فلس", 2, false));
+        }
+
+        [Fact]
+        public void AZeroMiddleGroupStillJoinsTheLowerOneWithAnd()
+        {
+            Assert.Equal(" مليون وخمسة دينار", FrxCArbTafkit.tafkit(1000005, "دينار", "فلس", 2, false));
+        }
+
+        [Fact]
+        public void ANegativeAmountIsSpelledWithItsSign()
+        {
+            Assert.Equal("سالب خمسة دينار", FrxCArbTafkit.tafkit(-5, "دينار", "فلس", 2, false));
+            Assert.Equal("Minus Five Dollar", FrxCEngTafkit.EngTafkit(-5, "Dollar", "Cent", 2, false));
+        }
+
+        [Fact]
+        public void ACultureWithADecimalCommaSpellsTheSameWords()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(" ألف ومائتان وأربعة وثلاثون دينار  وخمسون فلس", FrxCArbTafkit.tafkit(1234.5, "دينار", "فلس", 2, false));
+                Assert.Equal("One Thousand Two Hundred Thirty Four Dollar And Fifty Cent", FrxCEngTafkit.EngTafkit(1234.5, "Dollar", "Cent", 2, false));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
