@@ -84,11 +84,11 @@ namespace MTN
                 AsymmetricKeyParameter keyParameter = PrivateKeyFactory.CreateKey(PrivateKeyInfo.GetInstance(Asn1Object
                    .FromByteArray(Convert.FromBase64String(PrivateKeyBase64))));
 
-                byte[] signatureBytes = Encoding.UTF8.GetBytes(data);
+                byte[] dataBytes = Encoding.UTF8.GetBytes(data);
                
                 ISigner signer = SignerUtilities.GetSigner("SHA-256withRSA");
                 signer.Init(true, keyParameter);
-                signer.BlockUpdate(signatureBytes, 0, signatureBytes.Length);
+                signer.BlockUpdate(dataBytes, 0, dataBytes.Length);
                 return (Convert.ToBase64String(signer.GenerateSignature()));
             }
             catch (Exception ex)
@@ -179,17 +179,17 @@ namespace MTN
                 // empty and the request is still sent.
                 signature = SignData(jsonBody);
 
-                string repsonse = SendRequest(jsonBody, "pos_web/pos/activate");
+                string activateResponseJSON = SendRequest(jsonBody, "pos_web/pos/activate");
 
-                if (!string.IsNullOrEmpty(repsonse))
+                if (!string.IsNullOrEmpty(activateResponseJSON))
                 {
 
-                    dynamic toktoken = JObject.Parse(repsonse);
+                    dynamic activateResponse = JObject.Parse(activateResponseJSON);
                     // Errno 0 means success. Any other value shows the server's Error text and
                     // leaves result false. An empty response returns false with no message.
-                    if (toktoken["Errno"] != 0)
+                    if (activateResponse["Errno"] != 0)
                     {
-                        FRMessageBox.Information((string)toktoken.Error);
+                        FRMessageBox.Information((string)activateResponse.Error);
                     }
                     else
                     {
@@ -393,9 +393,9 @@ namespace MTN
 
                 signature = SignData(jsonBody);
 
-                string refundInitiateJSON = SendRequest(jsonBody, "pos_web/invoice/refund/confirm");
+                string responseJSON = SendRequest(jsonBody, "pos_web/invoice/refund/confirm");
 
-                dynamic response = JObject.Parse(refundInitiateJSON);
+                dynamic response = JObject.Parse(responseJSON);
                 if (response["Errno"] != 0)
                 {
 
