@@ -171,8 +171,7 @@ finally
 		}
 		public _IfrxComponent FindObject(string name)
 		{
-			IfrxComponent fRCom = new IfrxComponent();
-			return fRCom;
+			return new IfrxComponent();
 		}
 		public void SetImageLocation(string LogoName, string LogoPath)
 		{
@@ -324,7 +323,7 @@ private void SafeDisposeReport(string callerName)
 	{
 		if (_frxReport == null)
 			return;
-		// Step 1: Clear data connections first
+		// Clear data connections first
 		if (_frxReport.Dictionary?.Connections?.Count > 0)
 		{
 			try
@@ -337,11 +336,11 @@ private void SafeDisposeReport(string callerName)
 				FRLogger.Error(string.Format("{0}.ClearConnections", callerName), clearEx);
 			}
 		}
-		// Step 2: Dispose the report object
+		// Dispose the report object
 		_frxReport.Dispose();
 		_frxReport = null;
 		FRLogger.Info(callerName, "Report disposed successfully");
-		// Step 3: Force garbage collection
+		// Force garbage collection
 		GC.Collect();
 		GC.WaitForPendingFinalizers();
 	}
@@ -396,7 +395,7 @@ public bool SelectDataset(bool Selected, _IfrxADOQuery ADOQuery)
 		_frxReport.Dictionary.Connections[0].ConnectionString = ConnStr;
 		// Set a higher command timeout (20 minutes)
 		_frxReport.Dictionary.Connections[0].CommandTimeout = 1200;
-		TableDataSource dsr = new TableDataSource()
+		TableDataSource dataSource = new TableDataSource()
 		{
 			TableName = ADOQuery.DataSet,
 			Name = ADOQuery.DataSet,
@@ -408,43 +407,42 @@ public bool SelectDataset(bool Selected, _IfrxADOQuery ADOQuery)
 			_frxReport.Dictionary.Connections[0].DataSet?.Clear();
 			// count and count1 are reset at entry. Afterwards count is the number of tables
 			// scanned and count1 is 1 only if a table with a matching name was found.
-			for (int I = 0; I < _frxReport.Dictionary.Connections[0].Tables.Count; I++)
+			for (int i = 0; i < _frxReport.Dictionary.Connections[0].Tables.Count; i++)
 			{
 				count++;
-				TableDataSource dsr1 = _frxReport.Dictionary.Connections[0].Tables[I];
+				TableDataSource table = _frxReport.Dictionary.Connections[0].Tables[i];
 				// Names are compared without regard to case, and only the first matching table
 				// gets the new query.
-				if (dsr1 != null && string.Equals(dsr1.TableName, dsr.Name, StringComparison.OrdinalIgnoreCase))
+				if (table != null && string.Equals(table.TableName, dataSource.Name, StringComparison.OrdinalIgnoreCase))
 				{
 					count1++;
-					dsr1.SelectCommand = dsr.SelectCommand;
-					FRLogger.Info("SelectDataset", string.Format("Updated SelectCommand for table: {0}", dsr.Name));
+					table.SelectCommand = dataSource.SelectCommand;
+					FRLogger.Info("SelectDataset", string.Format("Updated SelectCommand for table: {0}", dataSource.Name));
 					break;
 				}
 			}
 		}
 		else
 		{
-			_frxReport.Dictionary.Connections[0].Tables.Add(dsr);
+			_frxReport.Dictionary.Connections[0].Tables.Add(dataSource);
 			_frxReport.Dictionary.Connections[0].DataSet.Tables.Add(ADOQuery.DataSet);
 			FRLogger.Info("SelectDataset", string.Format("Added new table: {0}", ADOQuery.DataSet));
 		}
 		// Fill DataSet
-		using (SqlDataAdapter da = new SqlDataAdapter(dsr.SelectCommand, ConnStr))
+		using (SqlDataAdapter da = new SqlDataAdapter(dataSource.SelectCommand, ConnStr))
 		{
 			// 1200 seconds is 20 minutes, the same value as the connection timeout above.
 			da.SelectCommand.CommandTimeout = 1200;
-			using (DataSet table = new DataSet(ADOQuery.DataSet))
+			using (DataSet dataSet = new DataSet(ADOQuery.DataSet))
 			{
-				da.Fill(table, ADOQuery.DataSet);
-				int rowCount = table.Tables.Count > 0 ? table.Tables[0].Rows.Count : 0;
+				da.Fill(dataSet, ADOQuery.DataSet);
+				int rowCount = dataSet.Tables.Count > 0 ? dataSet.Tables[0].Rows.Count : 0;
 				FRLogger.Info("SelectDataset", string.Format("Filled DataSet: {0} | Rows={1}", ADOQuery.DataSet, rowCount));
 				// Registered before the DataSet is disposed at the end of the using block.
-				_frxReport.RegisterData(table.Tables[0], ADOQuery.DataSet);
-				FastReport.Data.DataComponentBase dtb = (FastReport.Data.DataComponentBase)_frxReport.GetDataSource(ADOQuery.DataSet);
+				_frxReport.RegisterData(dataSet.Tables[0], ADOQuery.DataSet);
 				// A data source left disabled would be skipped when the report prints its data
 				// bands.
-				dtb.Enabled = true;
+				_frxReport.GetDataSource(ADOQuery.DataSet).Enabled = true;
 			}
 		}
 		FRLogger.End("SelectDataset", true, string.Format("DataSet={0}", ADOQuery.DataSet));
