@@ -66,12 +66,12 @@ namespace FRCom {
             float y5;
 
             try {
-                // The operands are integers, so the division is already truncated before
-                // Convert.ToInt32 is applied. For GYear 2001, this gives 500, then 20 and 5.
-                y1 = System.Convert.ToInt32((GYear - 1) / 4);
-                y2 = System.Convert.ToInt32((GYear - 1) / 100);
-                y3 = System.Convert.ToInt32((GYear - 1) / 400);
-                y4 = System.Convert.ToInt32((367 * GMonth - 362) / 12);
+                // The operands are integers, so the division truncates. For GYear 2001, this gives
+                // 500, then 20 and 5.
+                y1 = (GYear - 1) / 4;
+                y2 = (GYear - 1) / 100;
+                y3 = (GYear - 1) / 400;
+                y4 = (367 * GMonth - 362) / 12;
                 y5 = (GMonth <= 2) ? 0 : (isGregLeapYear(GYear) ? -1 : -2);
 
             }
@@ -97,7 +97,7 @@ namespace FRCom {
                 s = System.Convert.ToInt32(s) + 1;
             }
             return (HDay + s + (HYear - 1) * 354 +
-                    System.Convert.ToInt32((3 + 11 * HYear) / 30) + 227015 - 1);
+                    (3 + 11 * HYear) / 30 + 227015 - 1);
         }// ...Gets the HijriDate in string format, Returns Hijri Date in string format 
         public static string HijriToStr(int HYear, int HMonth, int HDay)
         {
