@@ -243,7 +243,7 @@ namespace FRCom {
             try {
                 // IndexOf returns 0 when "ة" is the first character, and the "> 0" test below then
                 // treats that name as not containing it.
-                int OnOpLen = Curr_Name.IndexOf("ة");
+                int feminineMarkIndex = Curr_Name.IndexOf("ة");
                 Int32 jj;
                 int[] sNum = new int[4];
                 string[] sNumArr = new string[3];
@@ -279,7 +279,7 @@ namespace FRCom {
 
                 sNum[1] = System.Convert.ToInt32(S.Substring(jj - 1, 1));
                 if (sNum[1] != 0) {
-                    sNumArr[0] = OnOpLen > 0 ? F_Array[sNum[1], Res(true)] : F_Array[sNum[1], Res(false)];
+                    sNumArr[0] = feminineMarkIndex > 0 ? F_Array[sNum[1], Res(true)] : F_Array[sNum[1], Res(false)];
                     if (sNumArr[0] == null)
                         sNumArr[0] = "";
                 }
@@ -291,7 +291,7 @@ namespace FRCom {
                     // exists and which gender column is in use. For 13, for example, the units
                     // word and the ten word take opposite gender forms.
                     if (sNum[2] == 1) {
-                        sNumArr[1] = OnOpLen > 0
+                        sNumArr[1] = feminineMarkIndex > 0
                             ? (sNumArr[0] == "" ? Sec_Array[sNum[2], Res(true)] : Sec_Array[sNum[2], Res(false)])
                             : (sNumArr[0] == "" ? Sec_Array[sNum[2], Res(false)] : Sec_Array[sNum[2], Res(true)]);
                     }
@@ -307,7 +307,7 @@ namespace FRCom {
                 }
                 else if (sNum[2] == 1) {
                     if (sNum[1] == 1 || sNum[1] == 2) {
-                        sNumArr[0] = OnOpLen > 0 ? F_Array1[sNum[1], Res(true)] : F_Array1[sNum[1], Res(false)];
+                        sNumArr[0] = feminineMarkIndex > 0 ? F_Array1[sNum[1], Res(true)] : F_Array1[sNum[1], Res(false)];
                     }
                 }
                 jj = jj - 1;

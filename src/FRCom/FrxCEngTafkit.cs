@@ -280,7 +280,7 @@ namespace FRCom {
             }
             else if (Idx == 0) {
                 // English order puts tens before units, the reverse of the Arabic concatenation.
-                // With 45, for example, " Fourty" is followed by " Five ".
+                // With 45, for example, " Forty" is followed by " Five ".
                 Result = sNumArr[2] + sNumArr[1] + sNumArr[0];
             } else if (Idx == 1) {
                 // These singular shortcuts test for -1, which cannot occur after padding, so "001"
